@@ -1,0 +1,7 @@
+namespace FileCopier.Data
+{
+    public enum CommandType
+    {
+        FileCopier = 0,// FileCopier Application
+    }
+}

@@ -1,0 +1,10 @@
+namespace FileCopier.Data
+{
+    public enum CopyType
+    {
+        CDRom,
+        USB,
+        Network,
+        FileSystem
+    }
+}

@@ -1,0 +1,9 @@
+namespace FileCopier.Data.Requests
+{
+    public enum FileCopyStatus
+    {
+        CopyOk,
+        CopyFails,
+        DestNotEmpty,
+    }
+}

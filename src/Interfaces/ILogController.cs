@@ -1,0 +1,10 @@
+using System.Text;
+
+namespace FileCopier.Interfaces
+{
+    public interface ILogController
+    {
+        StringBuilder ActivityRef { get; }
+        StringBuilder Activity { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace FileCopier.Run
+{
+    public interface IApplicationRun
+    {
+        int Run();
+    }
+}
