@@ -292,12 +292,13 @@ namespace FileCopier
 		
 		private void ShowHide ()
 		{
+			// The taskbar button follows visibility, so a hidden form leaves only the tray icon.
+			// Set first: the change recreates the window, which Mono maps even when hidden.
+			ShowInTaskbar = NeedShow;
 			if (NeedShow)
 				Show();
 			else
 				this.Hide();
-			// The taskbar button follows visibility, so a hidden form leaves only the tray icon.
-			ShowInTaskbar = this.Visible;
 		}
 		
 		void OnShow (object sender, EventArgs e)
@@ -315,6 +316,10 @@ namespace FileCopier
 				if (this.Visible && !exiting)
 					this.Hide ();
 			}
+			// Leaves the tray while the window system still runs: under Mono the icon's
+			// finalizer fails once Application.Run has returned.
+			if (!e.Cancel)
+				this.FileCopierNotyfier.Visible = false;
 		}
 				
 		void OnOpening (object sender, System.ComponentModel.CancelEventArgs e)

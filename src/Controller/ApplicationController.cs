@@ -15,7 +15,6 @@ using FileCopier.Data;
 using FileCopier.Data.Requests;
 using FileCopier.Interfaces;
 using FileCopier.Patern;
-using FileCopier.Resources;
 using FileCopier.Server;
 using FileCopier.Utils;
 using IconLib;

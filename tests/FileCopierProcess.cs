@@ -1,0 +1,130 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using FileCopier.Controller;
+
+namespace FileCopier.Tests
+{
+    /// <summary>
+    /// Runs FileCopier.exe as a user does, with the stand-in libraries beside it and a burn area
+    /// of the tests' own.
+    /// </summary>
+    public class FileCopierProcess
+    {
+        public static readonly string BinFolder = Path.GetDirectoryName(typeof(ApplicationController).Assembly.Location);
+        public static readonly string BurnArea = Path.Combine(Path.GetTempPath(), "FileCopierTestsBurnArea");
+
+        private readonly Process process = new Process();
+        private readonly StringBuilder error = new StringBuilder();
+
+        static FileCopierProcess()
+        {
+            // The shell32 stand-in of this process reads it too.
+            Environment.SetEnvironmentVariable("CDBURN_AREA", BurnArea);
+        }
+
+        public FileCopierProcess(string arguments)
+        {
+            process.StartInfo = new ProcessStartInfo("mono", "--debug FileCopier.exe " + arguments);
+            process.StartInfo.WorkingDirectory = BinFolder;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.RedirectStandardError = true;
+            process.StartInfo.EnvironmentVariables["LD_LIBRARY_PATH"] = BinFolder;
+            process.StartInfo.EnvironmentVariables["CDBURN_AREA"] = BurnArea;
+            process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
+            {
+                lock (error) error.AppendLine(e.Data);
+            };
+            process.Start();
+            process.BeginErrorReadLine();
+        }
+
+        public string Error
+        {
+            get { lock (error) return error.ToString(); }
+        }
+
+        /// <summary>
+        /// Waits for the end and gives the exit code as the shell shows it.
+        /// </summary>
+        public int WaitForExit(out string output)
+        {
+            output = process.StandardOutput.ReadToEnd();
+            if (!process.WaitForExit(30000))
+            {
+                process.Kill();
+                Assert(false, "FileCopier did not end: " + Error);
+            }
+            process.WaitForExit();
+            return process.ExitCode;
+        }
+
+        public bool HasExited
+        {
+            get { return process.HasExited; }
+        }
+
+        public void Kill()
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
+        }
+
+        /// <summary>
+        /// Runs one client switch to its end.
+        /// </summary>
+        public static int Run(string arguments, out string output)
+        {
+            return new FileCopierProcess(arguments).WaitForExit(out output);
+        }
+
+        /// <summary>
+        /// The exit code a FileCopierCode becomes in the shell.
+        /// </summary>
+        public static int ExitCode(int code)
+        {
+            return code & 0xFF;
+        }
+
+        /// <summary>
+        /// Starts the server and waits until its pipe answers.
+        /// </summary>
+        public static FileCopierProcess StartServer()
+        {
+            FileCopierProcess server = new FileCopierProcess("-f");
+            for (int i = 0; i < 60 && !server.HasExited; i++)
+            {
+                if (Send("ping") != string.Empty) return server;
+                System.Threading.Thread.Sleep(500);
+            }
+            server.Kill();
+            Assert(false, "The server did not answer: " + server.Error);
+            return null;
+        }
+
+        /// <summary>
+        /// Sends one request as the client runs do; empty when nobody answers.
+        /// </summary>
+        public static string Send(string request)
+        {
+            string response;
+            new PipeClient().SendMessage(request, out response);
+            return response;
+        }
+
+        private class PipeClient : FileCopier.Run.Implement.ApplicationBase
+        {
+            public new void SendMessage(string request, out string response)
+            {
+                base.SendMessage(request, out response);
+            }
+        }
+
+        private static void Assert(bool condition, string message)
+        {
+            NUnit.Framework.Assert.IsTrue(condition, message);
+        }
+    }
+}
