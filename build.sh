@@ -5,6 +5,7 @@ set -e
 cd "$(dirname "$0")"
 mkdir -p bin
 gcc -shared -fPIC -Wall -o bin/libshell32.so stubs/shell32.c
+gcc -shared -fPIC -Wall -o bin/libole32.so stubs/ole32.c
 xbuild /nologo /verbosity:quiet tests/FileCopier.Tests.csproj
 cd bin
 LD_LIBRARY_PATH="$PWD" nunit-console -nologo -noshadow FileCopier.Tests.dll

@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using FileCopier.Controller;
 
 namespace FileCopier.Tests
@@ -16,7 +15,8 @@ namespace FileCopier.Tests
         public static readonly string BurnArea = Path.Combine(Path.GetTempPath(), "FileCopierTestsBurnArea");
 
         private readonly Process process = new Process();
-        private readonly StringBuilder error = new StringBuilder();
+        private readonly string outputFile = Path.GetTempFileName();
+        private readonly string errorFile = Path.GetTempFileName();
 
         static FileCopierProcess()
         {
@@ -24,26 +24,23 @@ namespace FileCopier.Tests
             Environment.SetEnvironmentVariable("CDBURN_AREA", BurnArea);
         }
 
+        /// <summary>
+        /// Its output goes to files: a server that -qa starts keeps what it inherits open.
+        /// </summary>
         public FileCopierProcess(string arguments)
         {
-            process.StartInfo = new ProcessStartInfo("mono", "--debug FileCopier.exe " + arguments);
+            process.StartInfo = new ProcessStartInfo("sh", string.Format(
+                "-c 'exec mono --debug FileCopier.exe {0} >{1} 2>{2}'", arguments, outputFile, errorFile));
             process.StartInfo.WorkingDirectory = BinFolder;
             process.StartInfo.UseShellExecute = false;
-            process.StartInfo.RedirectStandardOutput = true;
-            process.StartInfo.RedirectStandardError = true;
             process.StartInfo.EnvironmentVariables["LD_LIBRARY_PATH"] = BinFolder;
             process.StartInfo.EnvironmentVariables["CDBURN_AREA"] = BurnArea;
-            process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e)
-            {
-                lock (error) error.AppendLine(e.Data);
-            };
             process.Start();
-            process.BeginErrorReadLine();
         }
 
         public string Error
         {
-            get { lock (error) return error.ToString(); }
+            get { return File.ReadAllText(errorFile); }
         }
 
         /// <summary>
@@ -51,13 +48,12 @@ namespace FileCopier.Tests
         /// </summary>
         public int WaitForExit(out string output)
         {
-            output = process.StandardOutput.ReadToEnd();
             if (!process.WaitForExit(30000))
             {
                 process.Kill();
                 Assert(false, "FileCopier did not end: " + Error);
             }
-            process.WaitForExit();
+            output = File.ReadAllText(outputFile);
             return process.ExitCode;
         }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading;
 
 namespace FileCopier.Patern
@@ -43,9 +45,33 @@ namespace FileCopier.Patern
 					// another process already holds it.
 					instanceMutex = new Mutex(true, UniqueMutexName, out isFirstInstance);
 					GC.KeepAlive( instanceMutex ); //we don't ever release it until our application runs out of scope
+					// Under Mono a named mutex stays inside its process; the lock file is seen by all.
+					isFirstInstance = LockInstanceFile() && isFirstInstance;
 				}
 				return isFirstInstance;
 			}
+		}
+
+		/// <summary>
+		/// Locks one byte of a file named after the mutex, at this process's id, for as long as
+		/// the process runs. Gives true when no other running instance holds a byte of it.
+		/// </summary>
+		private bool LockInstanceFile()
+		{
+			bool alone = true;
+			instanceLock = new FileStream( Path.Combine( Path.GetTempPath(), UniqueMutexName + ".lock" ),
+				FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite );
+			try
+			{
+				instanceLock.Lock( 0, int.MaxValue );
+				instanceLock.Unlock( 0, int.MaxValue );
+			}
+			catch( IOException )
+			{
+				alone = false;
+			}
+			instanceLock.Lock( Process.GetCurrentProcess().Id, 1 );
+			return alone;
 		}
 
 		/// <summary>
@@ -64,6 +90,9 @@ namespace FileCopier.Patern
 		
 		// Reference to our instance's Mutex
 		private Mutex instanceMutex;
+
+		// The lock file this instance holds a byte of
+		private FileStream instanceLock;
 		
 		// Is this our first instance running?
 		private bool isFirstInstance;

@@ -1,9 +1,12 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using System.Windows.Forms;
 using AppModule.InterProcessComm;
 using AppModule.NamedPipes;
 using FileCopier.Controller;
+using FileCopier.Data;
+using FileCopier.Data.Requests;
 
 namespace FileCopier.Server
 {
@@ -82,7 +85,15 @@ namespace FileCopier.Server
                 {
                     channel.Connect();
                     string request = channel.Read();
-                    channel.Write(HandleRequest(request));
+                    string response = HandleRequest(request);
+                    channel.Write(response);
+                    // Once a ShutDown request is answered, the server ends as Quit ends it, on the
+                    // window's thread: Mono closes the forms on the thread that calls Exit.
+                    Response answer = DataSerializer<Response>.ParseXml(response);
+                    if (answer != null && answer.NeedShutDown)
+                    {
+                        Application.OpenForms[0].BeginInvoke(new MethodInvoker(Application.Exit));
+                    }
                 }
                 catch (Exception ex)
                 {
