@@ -39,6 +39,11 @@ namespace FileCopier.Run
                 IApplicationRun appRun = null;
                 FileCopierSwitches switches = FileCopierSwitches.Switches;
 
+                if (switches.Test)
+                {
+                    return new Test();
+                }
+
                 if (ApplicationController.Singleton.SingleInstance.IsFirstInstance)
                 {
                     if (!switches.QueryAvailable)
