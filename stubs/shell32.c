@@ -68,29 +68,44 @@ static const uint16_t *next_path(const uint16_t *list, char *path, size_t size)
     return list + 1;
 }
 
-/* Copies a file, or a folder with all it holds, creating the missing folders of to. */
+/* Creates the missing folders above path; 0 on success. */
+static int make_parent(const char *path)
+{
+    char parent[4096];
+    snprintf(parent, sizeof parent, "%s", path);
+    if (strrchr(parent, '/')) *strrchr(parent, '/') = '\0';
+    return *parent ? make_folders(parent) : 0;
+}
+
+/* Calls apply for each entry of the folder from, with the path of the same name below to. */
+static int each_entry(const char *from, const char *to, int (*apply)(const char *, const char *))
+{
+    DIR *dir = opendir(from);
+    struct dirent *entry;
+    int result = 0;
+    if (dir == NULL) return -1;
+    while (result == 0 && (entry = readdir(dir)) != NULL) {
+        char source[4096], target[4096];
+        if (!strcmp(entry->d_name, ".") || !strcmp(entry->d_name, "..")) continue;
+        snprintf(source, sizeof source, "%s/%s", from, entry->d_name);
+        snprintf(target, sizeof target, "%s/%s", to, entry->d_name);
+        result = apply(source, target);
+    }
+    closedir(dir);
+    return result;
+}
+
+/* Copies a file, or a folder with all it holds, to the path to. */
 static int copy_entry(const char *from, const char *to)
 {
-    char parent[4096], buffer[65536];
+    char buffer[65536];
     struct stat st;
     ssize_t n;
     int in, out, result = 0;
-    snprintf(parent, sizeof parent, "%s", to);
-    if (strrchr(parent, '/')) *strrchr(parent, '/') = '\0';
-    if (stat(from, &st) != 0 || (*parent && make_folders(parent) != 0)) return -1;
+    if (stat(from, &st) != 0) return -1;
     if (S_ISDIR(st.st_mode)) {
-        DIR *dir = opendir(from);
-        struct dirent *entry;
-        if (dir == NULL || (mkdir(to, 0755) != 0 && errno != EEXIST)) return -1;
-        while (result == 0 && (entry = readdir(dir)) != NULL) {
-            char source[4096], target[4096];
-            if (!strcmp(entry->d_name, ".") || !strcmp(entry->d_name, "..")) continue;
-            snprintf(source, sizeof source, "%s/%s", from, entry->d_name);
-            snprintf(target, sizeof target, "%s/%s", to, entry->d_name);
-            result = copy_entry(source, target);
-        }
-        closedir(dir);
-        return result;
+        if (mkdir(to, 0755) != 0 && errno != EEXIST) return -1;
+        return each_entry(from, to, copy_entry);
     }
     in = open(from, O_RDONLY);
     if (in < 0) return -1;
@@ -106,35 +121,12 @@ static int copy_entry(const char *from, const char *to)
     return close(out) == 0 ? result : -1;
 }
 
-/* Moves from into the folder to, across file systems too. */
+/* Moves from to the path to, across file systems too. */
 static int move_entry(const char *from, const char *to)
 {
-    char target[4096];
-    const char *name = strrchr(from, '/');
-    snprintf(target, sizeof target, "%s/%s", to, name ? name + 1 : from);
-    if (make_folders(to) != 0) return -1;
-    if (rename(from, target) == 0) return 0;
-    if (errno != EXDEV || copy_entry(from, target) != 0) return -1;
+    if (rename(from, to) == 0) return 0;
+    if (errno != EXDEV || copy_entry(from, to) != 0) return -1;
     return remove_tree(from, 0);
-}
-
-/* Moves each entry of a folder, for a path that ends in *.* */
-static int move_folder_entries(char *pattern, const char *to)
-{
-    DIR *dir;
-    struct dirent *entry;
-    int result = 0;
-    *strrchr(pattern, '/') = '\0';
-    dir = opendir(pattern);
-    if (dir == NULL) return -1;
-    while (result == 0 && (entry = readdir(dir)) != NULL) {
-        char source[4096];
-        if (!strcmp(entry->d_name, ".") || !strcmp(entry->d_name, "..")) continue;
-        snprintf(source, sizeof source, "%s/%s", pattern, entry->d_name);
-        result = move_entry(source, to);
-    }
-    closedir(dir);
-    return result;
 }
 
 /* FO_COPY (with FOF_MULTIDESTFILES), FO_MOVE and FO_DELETE, silently; no recycle bin.
@@ -145,19 +137,26 @@ int SHFileOperation(SHFILEOPSTRUCT *op)
     const uint16_t *sources = op->pFrom, *targets = op->pTo;
     int result = 0;
     if (op->wFunc == FO_COPY && !(op->fFlags & FOF_MULTIDESTFILES)) return 1;
-    if (op->wFunc == FO_MOVE && next_path(targets, to, sizeof to) == NULL) return 1;
+    if (op->wFunc == FO_MOVE && (next_path(targets, to, sizeof to) == NULL || make_folders(to) != 0))
+        return 1;
     while (result == 0 && (sources = next_path(sources, from, sizeof from)) != NULL) {
         size_t n = strlen(from);
         switch (op->wFunc) {
         case FO_COPY:
             targets = next_path(targets, to, sizeof to);
-            result = targets ? copy_entry(from, to) : -1;
+            result = targets && make_parent(to) == 0 ? copy_entry(from, to) : -1;
             break;
         case FO_MOVE:
-            if (n >= 4 && !strcmp(from + n - 4, "/*.*"))
-                result = move_folder_entries(from, to);
-            else
-                result = move_entry(from, to);
+            /* A path ending in *.* stands for every entry of its folder. */
+            if (n >= 4 && !strcmp(from + n - 4, "/*.*")) {
+                from[n - 4] = '\0';
+                result = each_entry(from, to, move_entry);
+            } else {
+                char target[4096];
+                const char *name = strrchr(from, '/');
+                snprintf(target, sizeof target, "%s/%s", to, name ? name + 1 : from);
+                result = move_entry(from, target);
+            }
             break;
         case FO_DELETE:
             result = remove_tree(from, 0);

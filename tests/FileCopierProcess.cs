@@ -51,7 +51,7 @@ namespace FileCopier.Tests
             if (!process.WaitForExit(30000))
             {
                 process.Kill();
-                Assert(false, "FileCopier did not end: " + Error);
+                NUnit.Framework.Assert.Fail("FileCopier did not end: " + Error);
             }
             output = File.ReadAllText(outputFile);
             return process.ExitCode;
@@ -96,7 +96,7 @@ namespace FileCopier.Tests
                 System.Threading.Thread.Sleep(500);
             }
             server.Kill();
-            Assert(false, "The server did not answer: " + server.Error);
+            NUnit.Framework.Assert.Fail("The server did not answer: " + server.Error);
             return null;
         }
 
@@ -116,11 +116,6 @@ namespace FileCopier.Tests
             {
                 base.SendMessage(request, out response);
             }
-        }
-
-        private static void Assert(bool condition, string message)
-        {
-            NUnit.Framework.Assert.IsTrue(condition, message);
         }
     }
 }
