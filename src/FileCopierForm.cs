@@ -60,9 +60,9 @@ namespace FileCopier
 			SingletonPatern<ApplicationController>.Singleton.CopyProgress += this.OnSafeCopyProgress;
 			SingletonPatern<ApplicationController>.Singleton.CopyDone += this.OnSafeCopyDone;
 
-			SingletonPatern<CDControler>.Singleton.BurnError += OnBurnError;			
-			SingletonPatern<CDControler>.Singleton.BurnCanceled += OnBurnCanceled;			
-			SingletonPatern<CDControler>.Singleton.BurnCompleted += OnBurnCompleted;			
+			SingletonPatern<CDControler>.Singleton.BurnError += OnSafeBurnError;			
+			SingletonPatern<CDControler>.Singleton.BurnCanceled += OnSafeBurnCanceled;			
+			SingletonPatern<CDControler>.Singleton.BurnCompleted += OnSafeBurnCompleted;			
 			SingletonPatern<CDControler>.Singleton.BurnProgress += OnSafeBurnProgress;		
 			
 			// Must follow InitializeComponent, which sets the icon text that QuickBurnVersion

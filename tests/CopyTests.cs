@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FileCopier.Switches;
+using FileCopier.Utils;
 using NUnit.Framework;
 
 namespace FileCopier.Tests
@@ -68,6 +69,20 @@ namespace FileCopier.Tests
             Assert.AreEqual(Copied, FileCopierProcess.Run("-Test", out output));
             Assert.AreEqual("report", File.ReadAllText(Path.Combine(staging, "report.txt")));
             Assert.AreEqual("b", File.ReadAllText(Path.Combine(staging, "My Docs/sub/b.jpg")));
+        }
+
+        [Test]
+        public void XCopyFailsWhenAFileCannotBeWritten()
+        {
+            DirectoryInfo photos = new DirectoryInfo(Path.Combine(Sources, "photos"));
+            DirectoryInfo target = Directory.CreateDirectory(Path.Combine(Sources, "target"));
+            CancelArgs cancelArgs = new CancelArgs();
+            cancelArgs.FetchCancel += delegate { return false; };
+            using (new FileStream(Path.Combine(target.FullName, "a.jpg"), FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                Assert.Throws<IOException>(() => FileUtils.XCopy(photos, ref target, true, delegate { }, false, cancelArgs));
+                Assert.Throws<IOException>(() => FileCopier.Run.Test.XCopy(photos, target, true));
+            }
         }
 
         [Test]

@@ -302,14 +302,14 @@ namespace FileCopier.BurnMedia
                 SingletonPatern<ApplicationController>.Singleton.Burning = false;
                 SingletonPatern<ApplicationController>.Singleton.IsBuzy = false;
 
-                // Cancellation is checked before Result, because reading Result on a cancelled run
-                // throws.
+                // Cancellation and Error are checked before Result, because reading Result on a
+                // cancelled or failed run throws; a run that set no result counts as an error.
                 if (e.Cancelled)
                 {
                     FireBurnCanceled();
 
                 }
-                else if (0 == (int)e.Result)
+                else if (null == e.Error && 0.Equals(e.Result))
                 {
                     FireBurnCompleted();
                 }

@@ -461,11 +461,14 @@ namespace FileCopier.Controller
 
         public bool FileCopyAsync(FileCopierCommand FileCopierCommand)
         {
-            // Checking and then setting busy are two separate locked steps, so two requests
-            // arriving together can both pass this test.
-            if (this.IsBuzy) return false;
+            // Checking and then setting busy happen under one lock, so of two requests arriving
+            // together only one passes this test.
+            lock (buzyLocker)
+            {
+                if (this.IsBuzy) return false;
 
-            this.IsBuzy = true;
+                this.IsBuzy = true;
+            }
             // Resets the burner state before the new copy thread starts.
             CDControler.Singleton.Reset();
             ParameterizedThreadStart threadStart = new ParameterizedThreadStart(FileCopyThreadEntry);
@@ -832,7 +835,8 @@ namespace FileCopier.Controller
                 if (this.Burning) return ok;
                 try
                 {
-                    DirectBurn();
+                    this.Burning = true;
+                    ok = DirectBurn();
                 }
                 catch (Exception e)
                 {

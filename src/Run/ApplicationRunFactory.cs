@@ -60,6 +60,7 @@ namespace FileCopier.Run
                     {
                         Thread.Sleep(2000);
                     }
+                    p.Dispose();
                 }
 
                 Console.Error.WriteLine("Switch:{0}", switches.FileCopierMode);

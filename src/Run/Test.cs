@@ -76,6 +76,7 @@ namespace FileCopier.Run
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex.Message);
+                    throw;
                 }
             }
 

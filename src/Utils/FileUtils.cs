@@ -159,7 +159,7 @@ namespace FileCopier.Utils
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex.Message);
-                    break;
+                    throw;
                 }
             }
 

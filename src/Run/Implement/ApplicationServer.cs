@@ -139,6 +139,7 @@ namespace FileCopier.Run.Implement
             {
                 Console.Error.WriteLine(ex.Message);
                 Console.Error.WriteLine(ex.StackTrace);
+                return (int)FileCopierCode.Unknown;
             }
             return (int)FileCopierCode.Default;
         }
