@@ -424,7 +424,7 @@ namespace FileCopier.Controller
             }
         }
 
-        private void FireFireRefreshStatus(string status)
+        private void FireRefreshStatus(string status)
         {
             lock (RefreshStatusLocker)
             {
@@ -612,8 +612,8 @@ namespace FileCopier.Controller
                     // Starting capacity is only a hint: a directory entry can expand to many
                     // files, and the builder grows as needed.
                     int n = MY_MAX_PATH * FileCopierCommand.CopyPathes.Count;
-                    StringBuilder src = new StringBuilder((int)n);
-                    StringBuilder dst = new StringBuilder((int)n);
+                    StringBuilder src = new StringBuilder(n);
+                    StringBuilder dst = new StringBuilder(n);
                     GetPathLists(FileCopierCommand.CopyPathes, path, ref src, ref dst);
 
                     if(FileUtils.CopyFileWithDialog(src.ToString(), dst.ToString()))
@@ -644,7 +644,7 @@ namespace FileCopier.Controller
                 try
                 {
                     Cancel = false;
-                    FireFireRefreshStatus("Preparing Data ...");
+                    FireRefreshStatus("Preparing Data ...");
                     ReCreateTempDirectory();
                     FileCopier.Utils.ProgressCounter progressCounter = new FileCopier.Utils.ProgressCounter();
                     // The first pass is a dry run that only counts work, so the second pass can
@@ -809,15 +809,15 @@ namespace FileCopier.Controller
         {
             ICDBurn myCDBurn = ApplicationController.GetICDBurn();
             if (myCDBurn == null) return false;
-            bool q = false;
-            // The shell fills in q to say whether a recordable drive exists; without one no burn
-            // is started and the method returns false.
-            myCDBurn.HasRecordableDrive(ref q);
+            bool hasDrive = false;
+            // The shell fills in hasDrive to say whether a recordable drive exists; without one no
+            // burn is started and the method returns false.
+            myCDBurn.HasRecordableDrive(ref hasDrive);
 
-            if (q==false)
+            if (hasDrive==false)
               return false;
  
-            //if q is true then there is a recordable drive
+            //if hasDrive is true then there is a recordable drive
 
             myCDBurn.Burn(IntPtr.Zero);
             return true;
