@@ -78,10 +78,9 @@ namespace FileCopier.Utils
             SHFILEOPSTRUCT fileop = new SHFILEOPSTRUCT();
 
             fileop.wFunc = FO_Func.FO_COPY;
-            fileop.fFlags = (0x0001 |// FOF_MULTIDESTFILES
-                             0x0010 |// FOF_NOCONFIRMATION
-                             0x0200 |// FOF_NOCONFIRMMKDIR
-                             0x0);
+            fileop.fFlags = (ushort)(FO_Func.FOF_MULTIDESTFILES |
+                             FO_Func.FOF_NOCONFIRMATION |
+                             FO_Func.FOF_NOCONFIRMMKDIR);
 
             fileop.pFrom = from + '\0';
             fileop.pTo = to + '\0';
@@ -98,15 +97,13 @@ namespace FileCopier.Utils
             fileop.wFunc = FO_Func.FO_DELETE;
             if (showConfirmation)
             {
-                fileop.fFlags = 0x0040 | // FOF_ALLOWUNDO
-                                0x0;
+                fileop.fFlags = (ushort)FO_Func.FOF_ALLOWUNDO;
             }
             else
             {
 
-                fileop.fFlags = 0x0010 | // FOF_NOCONFIRMATION
-                                0x0040 | // FOF_ALLOWUNDO
-                                0x0;
+                fileop.fFlags = (ushort)(FO_Func.FOF_NOCONFIRMATION |
+                                FO_Func.FOF_ALLOWUNDO);
             }
             fileop.pFrom = fileName + '\0';
 
@@ -119,10 +116,9 @@ namespace FileCopier.Utils
             SHFILEOPSTRUCT fileop = new SHFILEOPSTRUCT();
 
             fileop.wFunc = FO_Func.FO_MOVE;
-            fileop.fFlags = (0x0004 | // FOF_SILENT
-                             0x0010 | // FOF_NOCONFIRMATION
-                             0x0200 | // FOF_NOCONFIRMMKDIR no confirm making new dir
-                             0x0);
+            fileop.fFlags = (ushort)(FO_Func.FOF_SILENT |
+                             FO_Func.FOF_NOCONFIRMATION |
+                             FO_Func.FOF_NOCONFIRMMKDIR);
             fileop.pFrom = from + '\0';
             fileop.pTo = to + '\0';
 
