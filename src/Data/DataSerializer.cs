@@ -124,7 +124,6 @@ namespace FileCopier.Data
         {
             try
             {
-                XmlReaderSettings xrs = new XmlReaderSettings();
                 using (FileStream fs = File.OpenRead(fileName))
                 {
                     using (XmlReader xr = XmlReader.Create(fs))

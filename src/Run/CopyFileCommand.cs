@@ -15,14 +15,13 @@ namespace FileCopier.Run
 
             try
             {
-                returnCode = (int)FileCopierCode.CopyFileCommand;
                 Command command = Command.CommandCopyFile;
                 command.CommandArgs.Add(switches.CopyFileCommand);
                 Console.Error.WriteLine(switches.CopyFileCommand);
-                string trop = DataSerializer<Command>.ToXml(command);
+                string commandStr = DataSerializer<Command>.ToXml(command);
 
                 string response = string.Empty;
-                SendMessage(trop, out response);
+                SendMessage(commandStr, out response);
 
                 ResponseFileCopy responseFileCopy = ResponseFileCopy.FromResponse(response);
                 if(responseFileCopy.FileCopyStatus == FileCopyStatus.CopyFails)

@@ -22,7 +22,6 @@ namespace FileCopier.Run
             string response = string.Empty;
             SendMessage(commandStr, out response);
             ResponseBuzzy respBuzz = ResponseBuzzy.FromResponse(response);
-            string rep = DataSerializer<ResponseBuzzy>.ToXml(respBuzz);
 
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Encoding = System.Text.Encoding.UTF8;

@@ -92,19 +92,19 @@ namespace FileCopier.Run
         private void ProcessCopy(CopyPath copyPath)
         {
             Console.Error.WriteLine("{0} -> {1}", copyPath.Source, copyPath.Destination);
-            string fiOrigin = copyPath.Source;
-            DirectoryInfo diOrigin = new DirectoryInfo(fiOrigin);
-            string fiTarget = copyPath.Destination.TrimStart(@"/\".ToCharArray());
-            fiTarget = Path.Combine(TempPath, fiTarget);
+            string originPath = copyPath.Source;
+            DirectoryInfo diOrigin = new DirectoryInfo(originPath);
+            string targetPath = copyPath.Destination.TrimStart(@"/\".ToCharArray());
+            targetPath = Path.Combine(TempPath, targetPath);
             if (diOrigin.Exists)
             {
-                DirectoryInfo diTarget = new DirectoryInfo(fiTarget);
+                DirectoryInfo diTarget = new DirectoryInfo(targetPath);
                 XCopy(diOrigin, diTarget, true);
             }
             else
             {
                 FileInfo fi = new FileInfo(copyPath.Source);
-                fi.CopyTo(fiTarget, true);
+                fi.CopyTo(targetPath, true);
             }
         }
     }
